@@ -15,7 +15,7 @@ public class DemoScene
 {
     static readonly string[] Held = { "W", "A", "S", "D", "LMB", "Space", "Esc" };
 
-    public GameObject Player, Camera, Hand, Checkpoint, Boulder, Wall;
+    public GameObject Ground, Player, Camera, Hand, Checkpoint, Boulder, Wall;
     public Transform GunPivot;
 
     /// <summary>Clears the engine and builds the scene: metres, y up, the player facing +z.</summary>
@@ -23,7 +23,7 @@ public class DemoScene
     {
         Engine.Clear();
         var scene = new DemoScene();
-        Box("Ground", new Vector3(0, -0.5f, 0), new Vector3(100, 1, 100));
+        scene.Ground = Box("Ground", new Vector3(0, -0.5f, 0), new Vector3(100, 1, 100));
 
         GameObject player = scene.Player = new GameObject("Player");
         player.transform.position = new Vector3(0, 0.5f, 0);
