@@ -12,7 +12,7 @@ namespace UnityEngine
     /// </summary>
     public static class Engine
     {
-        public const float FrameTime = 1f / 60f;
+        const float FrameTime = 1f / 60f;
 
         // Input for the next frame, set by the host.
         public static readonly Dictionary<string, float> Axes = new Dictionary<string, float>();
