@@ -11,7 +11,7 @@ using UnityEngine;
 /// Во время смерти игрок неподвижен, информация на экране погашена,
 /// весь урон — без последствий.
 ///
-/// Полоска здоровья изображается скриптом PlayerHealthHud.
+/// Полоска здоровья изображается скриптом GameUI.
 /// </summary>
 [RequireComponent(typeof(Rigidbody))]
 public class PlayerHealth : MonoBehaviour
@@ -31,11 +31,11 @@ public class PlayerHealth : MonoBehaviour
 
     public float Health { get; private set; }
     public bool IsDead { get; private set; }
-    /// <summary>1 — сразу после удара, затухает. PlayerHealthHud.</summary>
+    /// <summary>1 — сразу после удара, затухает. GameUI.</summary>
     public float DamageFlash => damageFlash;
-    /// <summary>0 — экран чистый, 1 — полностью чёрный. PlayerHealthHud.</summary>
+    /// <summary>0 — экран чистый, 1 — полностью чёрный. GameUI.</summary>
     public float Fade => fade;
-    /// <summary>Текст на экране смерти. PlayerHealthHud.</summary>
+    /// <summary>Текст на экране смерти. GameUI.</summary>
     public string DeathMessage => deathMessage;
 
     private Rigidbody rb;
@@ -47,7 +47,7 @@ public class PlayerHealth : MonoBehaviour
     /// </summary>
     private float lastImpactTime = -10f;
 
-    // Поля HUD — только их читает PlayerHealthHud
+    // Поля HUD — только их читает GameUI
     private float fade;
     private float damageFlash;
     private string deathMessage = "";

@@ -5,7 +5,7 @@ using UnityEngine;
 /// экран начинает темнеть, на deathHeight игрок погибает
 /// («Связь потеряна»).
 ///
-/// Darkness — 0 ниже warningHeight, 1 на границе. PlayerHealthHud.
+/// Darkness — 0 ниже warningHeight, 1 на границе. GameUI.
 ///
 /// Пока игрок мёртв, границу не проверяем и экран не затемняем.
 /// </summary>
