@@ -72,12 +72,12 @@ public class GameUI : MonoBehaviour
 
         // Полоски анкорятся к левому нижнему углу (0, 0), чтобы offset
         // из Place отсчитывался от этого угла Canvas.
-        Vector2 ctr = new Vector2(0.5f, 0.5f);
-        Vector2 bottomLeft = new Vector2(0, 0);
+        Vector2 center = new Vector2(0.5f, 0.5f);
+        Vector2 bottomLeft = Vector2.zero;
 
         // —— Прицел ——
         crosshair = MakeImage("Crosshair", canvasTransform, Color.white);
-        Place(crosshair.rectTransform, ctr, Vector2.zero, new Vector2(8, 8));
+        Place(crosshair.rectTransform, center, Vector2.zero, new Vector2(8, 8));
 
         // —— Полоска здоровья ——
         healthFill = MakeBar("HealthBar", canvasTransform, bottomLeft, new Vector2(40, 40), new Vector2(420, 34),
@@ -92,7 +92,7 @@ public class GameUI : MonoBehaviour
             new Vector2(1400, 70), 48, spaceWarningColor);
         holdWarningText = MakeText("HoldWarning", canvasTransform, new Vector2(0.5f, 1), new Vector2(0, -190),
             new Vector2(1400, 70), 48, warningColor);
-        heavyText = MakeText("HeavyHint", canvasTransform, ctr, new Vector2(0, -60),
+        heavyText = MakeText("HeavyHint", canvasTransform, center, new Vector2(0, -60),
             new Vector2(800, 50), 34, Color.white);
 
         // —— Эффекты во весь экран ——
@@ -104,7 +104,7 @@ public class GameUI : MonoBehaviour
         Stretch(deathFade.rectTransform);
 
         // Created last so the death text draws above the death fade.
-        deathText = MakeText("DeathText", canvasTransform, ctr, Vector2.zero, new Vector2(1600, 140), 80, Color.white);
+        deathText = MakeText("DeathText", canvasTransform, center, Vector2.zero, new Vector2(1600, 140), 80, Color.white);
     }
 
     void Update()
